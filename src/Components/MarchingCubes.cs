@@ -416,7 +416,7 @@ namespace TRfemGH
                             {
                                 // get plane axes - from https://discourse.mcneel.com/t/correctly-order-coplanar-corner-point-indices-of-a-planar-mesh-quad/117639/2
                                 Plane.FitPlaneToPoints(triIndices.Select(v => new Point3d(res.Vertices[v])), out plane);
-                                var cx = (res.Vertices[triIndices[0]].X + res.Vertices[triIndices[1]].X + res.Vertices[triIndices[2]].X + res.Vertices[triIndices[3]].X) / 4.0f, cy = (res.Vertices[triIndices[0]].Y + res.Vertices[triIndices[1]].Y + res.Vertices[triIndices[2]].Y + res.Vertices[triIndices[3]].Y) / 4.0f, cz = (res.Vertices[triIndices[0]].Z + res.Vertices[triIndices[1]].Z + res.Vertices[triIndices[2]].Z + res.Vertices[triIndices[3]].Z) / 4.0f;
+                                float cx = (res.Vertices[triIndices[0]].X + res.Vertices[triIndices[1]].X + res.Vertices[triIndices[2]].X + res.Vertices[triIndices[3]].X) / 4.0f, cy = (res.Vertices[triIndices[0]].Y + res.Vertices[triIndices[1]].Y + res.Vertices[triIndices[2]].Y + res.Vertices[triIndices[3]].Y) / 4.0f, cz = (res.Vertices[triIndices[0]].Z + res.Vertices[triIndices[1]].Z + res.Vertices[triIndices[2]].Z + res.Vertices[triIndices[3]].Z) / 4.0f;
                                 var origin = new Point3d(cx, cy, cz);
                                 plane.Origin = origin;
 
