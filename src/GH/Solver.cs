@@ -56,7 +56,7 @@ namespace TRfemGH
          List<int> trefs = new List<int>();
          DA.GetDataList(2, trefs);
 
-         if (trefs == null || trefs.Count != tt.Count/4)
+         if (trefs == null || trefs.Count != tt.Count/4 && trefs.All(r => r == 0))
          {
             trefs = Enumerable.Repeat(0, tt.Count / 4).ToList();
          }

@@ -91,12 +91,15 @@ namespace TRfemGH
             return Tuple.Create(status, licence, message.ToString());
         }
 
+        /// <summary>Solves the accepted mesh; where the library fails, throws with its message and sets no solutions.</summary>
         public void solvep()
         {
             var solution = new double[vertexCount];
             var message = new StringBuilder(MessageCapacity);
-            pv_solve(handle, solution, message, MessageCapacity);
+            int status = pv_solve(handle, solution, message, MessageCapacity);
             Report(message.ToString());
+            if (status < 0)
+                throw new InvalidOperationException(message.ToString());
             solutions = solution;
         }
 

@@ -107,11 +107,12 @@ namespace Rhino.Geometry
         public override string ToString() => T0 + "," + T1;
     }
 
-    /// <summary>A box of an interval along each axis of a plane; TRfemGH's boxes lie in WorldXY.</summary>
+    /// <summary>A box of an interval along each axis of a plane.</summary>
     public struct Box
     {
         public Box(Plane basePlane, Interval xSize, Interval ySize, Interval zSize)
         {
+            Plane = basePlane;
             X = xSize;
             Y = ySize;
             Z = zSize;
@@ -120,6 +121,7 @@ namespace Rhino.Geometry
         public Interval X { get; }
         public Interval Y { get; }
         public Interval Z { get; }
+        public Plane Plane { get; }
     }
 
     public struct Plane
@@ -141,6 +143,12 @@ namespace Rhino.Geometry
         public Point3d Origin { get; set; }
 
         public Vector3d Normal => zAxis;
+
+        /// <summary>The point at u, v and w along the plane's axes from its origin.</summary>
+        public Point3d PointAt(double u, double v, double w) => new Point3d(
+            Origin.X + u * xAxis.X + v * yAxis.X + w * zAxis.X,
+            Origin.Y + u * xAxis.Y + v * yAxis.Y + w * zAxis.Y,
+            Origin.Z + u * xAxis.Z + v * yAxis.Z + w * zAxis.Z);
 
         /// <summary>The point's coordinates along the plane's axes, from its origin.</summary>
         public bool RemapToPlaneSpace(Point3d ptSample, out Point3d ptPlane)

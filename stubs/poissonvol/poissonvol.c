@@ -140,9 +140,13 @@ static double dot(const double *a, const double *b, int n)
     return sum;
 }
 
-/* Writes u at every vertex; gives the number of iterations, or -1 where they ran out. */
+/* Writes u at every vertex; gives the number of iterations, or -1 where they ran out or no mesh was accepted. */
 int pv_solve(const solver *s, double *u, char *message, int capacity)
 {
+    if (!s) {
+        snprintf(message, capacity, "No mesh has been accepted.");
+        return -1;
+    }
     int n = s->nverts, iterations = 0;
     double *r = malloc(n * sizeof *r), *z = malloc(n * sizeof *z), *p = malloc(n * sizeof *p), *q = malloc(n * sizeof *q);
     /* u starts at the boundary values; r = -K u on the free vertices */

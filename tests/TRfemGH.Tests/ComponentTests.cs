@@ -14,7 +14,7 @@ public class ComponentTests
     static List<object>[] SmallBox() => Host.Solved(new BoxTet(), 3, 3, 3, null, 0).Outputs.ToArray();
 
     [Fact]
-    public void BoxDefaultsFillTheUnitBox()
+    public void BoxFillsTheUnitBoxByDefaultAndAPlacedBoxOnItsPlane()
     {
         var box = Host.Solved(new BoxTet());
         var points = Host.Points(box.Outputs[0]);
@@ -24,6 +24,11 @@ public class ComponentTests
         var volumes = Enumerable.Range(0, tets.Count / 4).Select(t => Host.Volume(points, tets, t)).ToList();
         Assert.All(volumes, v => Assert.True(v > 0));
         Assert.Equal(1.0, volumes.Sum(), 1e-9);
+        // a box on a plane moved to (10, 20, 30) and turned a quarter about z
+        var plane = new Plane(new Point3d(10, 20, 30), new Vector3d(0, 1, 0), new Vector3d(-1, 0, 0), new Vector3d(0, 0, 1));
+        var placed = Host.Solved(new BoxTet(), 2, 2, 2, new Box(plane, new Interval(0, 1), new Interval(0, 2), new Interval(0, 3)));
+        Assert.Equal(new[] { "10,20,30", "10,20,33", "8,20,30", "8,20,33", "10,21,30", "10,21,33", "8,21,30", "8,21,33" },
+            Host.Points(placed.Outputs[0]).Select(p => p.ToString()));
     }
 
     [Theory]
@@ -126,6 +131,9 @@ public class ComponentTests
         Host.Stopped(new Solver(), "There is a wrong tet index.", box[0], wrongTets, box[2], box[3], box[4], box[5]);
         Host.Stopped(new Solver(), "There is an unrealistically low conductivity in the kappa input parameter. Typical value is 0.02 W/mK for insulation and 2 W/mK for concrete.",
             box[0], box[1], box[2], 0.0005, box[4], box[5]);
+        Host.Stopped(new Solver(), "The number of tetrefs must be exactly equal to the number of tet indices divided by four",
+            box[0], box[1], new[] { 0, 1 }, new[] { 1.0, 2.0 }, box[4], box[5]);
+        Host.Stopped(new Solver(), Host.Refusal, box[0], box[1], null, null, box[4], box[5]);
         Host.Stopped(new Solver(), Host.Refusal, box);
     }
 

@@ -48,7 +48,7 @@ public class SolverHandleTests
     }
 
     [Fact]
-    public void FlatTetIsRejectedUnderTheStrictTolerance()
+    public void FlatTetIsRejectedUnderTheStrictToleranceAndNotSolved()
     {
         // tet 1 lies in the plane z = 0
         var xyz = new double[] { 0, 0, 0, 1, 0, 0, 0, 1, 0, 0, 0, 1, 1, 1, 0 };
@@ -59,6 +59,8 @@ public class SolverHandleTests
             Assert.NotEqual(0, result.Item1);
             Assert.StartsWith("Tet 1 ", result.Item3);
             Assert.True(handle.IsInvalid);
+            Assert.Equal("No mesh has been accepted.", Assert.Throws<InvalidOperationException>(() => handle.solvep()).Message);
+            Assert.Null(handle.solutions);
         }
     }
 

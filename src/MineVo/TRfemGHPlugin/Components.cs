@@ -127,7 +127,7 @@ namespace TRfemGH
                     for (int zz = 0; zz < nz; zz++)
                     {
                         indUnpackDict[new Tuple<int, int, int>(xx, yy, zz)] = vertexIndexIter;
-                        vertices[vertexIndexIter++] = new Point3d(
+                        vertices[vertexIndexIter++] = box.Plane.PointAt(
                           xx / (double)(nx - 1) * (xInterval.T1 - xInterval.T0) + xInterval.T0,
                           yy / (double)(ny - 1) * (yInterval.T1 - yInterval.T0) + yInterval.T0,
                           zz / (double)(nz - 1) * (zInterval.T1 - zInterval.T0) + zInterval.T0
