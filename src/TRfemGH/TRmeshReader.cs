@@ -94,30 +94,30 @@ namespace TRfemGH
 
         protected override void SolveInstance(IGH_DataAccess DA)
         {
-            Guid input = default;
-            DA.GetData(0, ref input);
-            Mesh input2 = null;
-            DA.GetData(1, ref input2);
-            if (input == Guid.Empty)
+            Guid meshGuid = default;
+            DA.GetData(0, ref meshGuid);
+            Mesh mesh = null;
+            DA.GetData(1, ref mesh);
+            if (meshGuid == Guid.Empty)
             {
-                if (input2 == null || input2.Vertices.Count == 0)
+                if (mesh == null || mesh.Vertices.Count == 0)
                 {
                     return;
                 }
             }
-            if (input != Guid.Empty && input2 != null && input2.Vertices.Count != 0)
+            if (meshGuid != Guid.Empty && mesh != null && mesh.Vertices.Count != 0)
             {
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Please supply either a guid or a mesh from TRmesh >= version 2.99, but not both.");
                 return;
             }
-            int num = 0;
-            if (input != Guid.Empty)
+            int vertexCount = 0;
+            if (meshGuid != Guid.Empty)
             {
-                if (input == Guid.Empty)
+                if (meshGuid == Guid.Empty)
                 {
                     return;
                 }
-                RhinoObject rhinoObject = RhinoDoc.ActiveDoc.Objects.Find(input);
+                RhinoObject rhinoObject = RhinoDoc.ActiveDoc.Objects.Find(meshGuid);
                 if (rhinoObject == null)
                 {
                     AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Could not find the reference TRmesh in the document.");
@@ -135,58 +135,56 @@ namespace TRfemGH
                     return;
                 }
                 string[] allKeys = userStrings.AllKeys;
-                num = 0;
+                vertexCount = 0;
                 if (!allKeys.Contains("TRmesh_version"))
                 {
                     AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "This object does not have TRmesh info.");
                     return;
                 }
-                string text = userStrings["TRmesh_version"];
-                string text2 = "0.2.90";
-                Version version = new Version(text);
-                Version version2 = new Version(text2);
-                int num2 = 0;
-                int num3 = 0;
-                if (version >= version2)
+                Version version = new Version(userStrings["TRmesh_version"]);
+                Version recentVersion = new Version("0.2.90");
+                int hotCount = 0;
+                int coldCount = 0;
+                if (version >= recentVersion)
                 {
                     AddRuntimeMessage(GH_RuntimeMessageLevel.Remark, "This is a recent mesh, you can directly supply it, as the second parameter.");
-                    input2 = (rhinoObject.Geometry as Mesh);
-                    if (input2 == null)
+                    mesh = (rhinoObject.Geometry as Mesh);
+                    if (mesh == null)
                     {
                         AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "I can't convert that geometry to a Rhino mesh.");
                         return;
                     }
-                    DA.SetDataList(0, input2.Vertices);
-                    IEnumerable<int> tets = from f in input2.Faces
+                    DA.SetDataList(0, mesh.Vertices);
+                    IEnumerable<int> tets = from f in mesh.Faces
                                          from i in new int[4] { f.A, f.B, f.C, f.D }
                                          select i;
                     DA.SetDataList(1, tets);
-                    if (input2.FaceNormals.Count == input2.Faces.Count)
+                    if (mesh.FaceNormals.Count == mesh.Faces.Count)
                     {
-                        IEnumerable<int> x2 = from n in input2.FaceNormals
+                        IEnumerable<int> materials = from n in mesh.FaceNormals
                                               select VectorToInt.GetFirstIntFromVector(n);
-                        DA.SetDataList(2, x2);
+                        DA.SetDataList(2, materials);
                     }
-                    if (input2.VertexColors.Count == input2.Vertices.Count)
+                    if (mesh.VertexColors.Count == mesh.Vertices.Count)
                     {
-                        List<int> list = (from c in input2.VertexColors
+                        List<int> boundaryStates = (from c in mesh.VertexColors
                                           select VectorToInt.GetBSFromColor(c)).ToList();
-                        IEnumerable<int> x3 = from x in list.Select((int value, int index) => new
+                        IEnumerable<int> hots = from x in boundaryStates.Select((int value, int index) => new
                         {
                             value = value,
                             index = index
                         })
                                               where x.value == 3 || x.value == 2
                                               select x.index;
-                        DA.SetDataList(3, x3);
-                        IEnumerable<int> x4 = from x in list.Select((int value, int index) => new
+                        DA.SetDataList(3, hots);
+                        IEnumerable<int> colds = from x in boundaryStates.Select((int value, int index) => new
                         {
                             value = value,
                             index = index
                         })
                                               where x.value == 1 || x.value == 2
                                               select x.index;
-                        DA.SetDataList(4, x4);
+                        DA.SetDataList(4, colds);
                     }
                     return;
                 }
@@ -195,52 +193,52 @@ namespace TRfemGH
                     AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "This object does not have TRmesh info.");
                     return;
                 }
-                string s = userStrings["TRmesh_v"].Replace(".", "=");
-                byte[] array;
+                string base64Vertices = userStrings["TRmesh_v"].Replace(".", "=");
+                byte[] bytes;
                 try
                 {
-                    array = System.Convert.FromBase64String(s);
+                    bytes = System.Convert.FromBase64String(base64Vertices);
                 }
                 catch (Exception)
                 {
                     AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "This object is a TRmesh but the base64 encoding is garbled.");
                     return;
                 }
-                if (array.Length == 0)
+                if (bytes.Length == 0)
                 {
                     AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "This object is a TRmesh but I can't read vertices.");
                     return;
                 }
-                double[] verts = new double[array.Length / 8];
-                System.Buffer.BlockCopy(array, 0, verts, 0, array.Length);
+                double[] verts = new double[bytes.Length / 8];
+                System.Buffer.BlockCopy(bytes, 0, verts, 0, bytes.Length);
                 DA.SetDataList(0, from i in Enumerable.Range(0, verts.Length / 3)
                                   select new Point3d(verts[i * 3], verts[i * 3 + 1], verts[i * 3 + 2]));
-                num = verts.Length / 3;
+                vertexCount = verts.Length / 3;
                 if (!allKeys.Contains("TRmesh_t"))
                 {
                     AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "This object has TRmesh vertices but does not have TRmesh tetrahedral info.");
                     return;
                 }
-                string s2 = userStrings["TRmesh_t"].Replace(".", "=");
+                string base64Tets = userStrings["TRmesh_t"].Replace(".", "=");
                 try
                 {
-                    array = System.Convert.FromBase64String(s2);
+                    bytes = System.Convert.FromBase64String(base64Tets);
                 }
                 catch (Exception)
                 {
                     AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "This object is a TRmesh but the base64 encoding is garbled.");
                     return;
                 }
-                if (array.Length == 0)
+                if (bytes.Length == 0)
                 {
                     AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "This object is a TRmesh but I can't read tetrahedra.");
                     return;
                 }
-                int[] array2 = new int[array.Length / 4];
-                System.Buffer.BlockCopy(array, 0, array2, 0, array.Length);
-                DA.SetDataList(1, array2);
-                int num5 = array2.Length / 4;
-                if (array2.Min() < 0 || array2.Max() >= num)
+                int[] tetArray = new int[bytes.Length / 4];
+                System.Buffer.BlockCopy(bytes, 0, tetArray, 0, bytes.Length);
+                DA.SetDataList(1, tetArray);
+                int tetCount = tetArray.Length / 4;
+                if (tetArray.Min() < 0 || tetArray.Max() >= vertexCount)
                 {
                     AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "This object is a TRmesh but the tetrahedral indices are wrong.");
                     return;
@@ -250,138 +248,138 @@ namespace TRfemGH
                     AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "This object has TRmesh vertices and tets but does not have TRmesh material info.");
                     return;
                 }
-                string s3 = userStrings["TRmesh_mi"].Replace(".", "=");
+                string base64Materials = userStrings["TRmesh_mi"].Replace(".", "=");
                 try
                 {
-                    array = System.Convert.FromBase64String(s3);
+                    bytes = System.Convert.FromBase64String(base64Materials);
                 }
                 catch (Exception)
                 {
                     AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "This object is a TRmesh but the base64 encoding is garbled.");
                     return;
                 }
-                if (array.Length == 0)
+                if (bytes.Length == 0)
                 {
                     AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "This object is a TRmesh but I can't read material indices.");
                     return;
                 }
-                int[] array3 = new int[array.Length / 4];
-                System.Buffer.BlockCopy(array, 0, array3, 0, array.Length);
-                DA.SetDataList(2, array3);
-                if (array3.Length != num5)
+                int[] materialArray = new int[bytes.Length / 4];
+                System.Buffer.BlockCopy(bytes, 0, materialArray, 0, bytes.Length);
+                DA.SetDataList(2, materialArray);
+                if (materialArray.Length != tetCount)
                 {
                     AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "The material indices don't have the correct length.");
                     return;
                 }
-                int[] array4 = new int[0];
+                int[] hotArray = new int[0];
                 if (allKeys.Contains("TRmesh_hi"))
                 {
-                    string s4 = userStrings["TRmesh_hi"].Replace(".", "=");
+                    string base64Hots = userStrings["TRmesh_hi"].Replace(".", "=");
                     try
                     {
-                        array = System.Convert.FromBase64String(s4);
+                        bytes = System.Convert.FromBase64String(base64Hots);
                     }
                     catch (Exception)
                     {
                         AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "This object is a TRmesh but the base64 encoding is garbled.");
                         return;
                     }
-                    if (array.Length != 0)
+                    if (bytes.Length != 0)
                     {
-                        array4 = new int[array.Length / 4];
-                        System.Buffer.BlockCopy(array, 0, array4, 0, array.Length);
-                        DA.SetDataList(3, array4);
-                        if (array4.Max() >= num || array4.Min() < 0)
+                        hotArray = new int[bytes.Length / 4];
+                        System.Buffer.BlockCopy(bytes, 0, hotArray, 0, bytes.Length);
+                        DA.SetDataList(3, hotArray);
+                        if (hotArray.Max() >= vertexCount || hotArray.Min() < 0)
                         {
                             AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "The indices of hot vertices seem to be not quite correct.");
                             return;
                         }
-                        num2 = array4.Length;
+                        hotCount = hotArray.Length;
                     }
                 }
-                int[] array5 = new int[0];
+                int[] coldArray = new int[0];
                 if (allKeys.Contains("TRmesh_ci"))
                 {
-                    string s5 = userStrings["TRmesh_ci"].Replace(".", "=");
+                    string base64Colds = userStrings["TRmesh_ci"].Replace(".", "=");
                     try
                     {
-                        array = System.Convert.FromBase64String(s5);
+                        bytes = System.Convert.FromBase64String(base64Colds);
                     }
                     catch (Exception)
                     {
                         AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "This object is a TRmesh but the base64 encoding is garbled.");
                         return;
                     }
-                    if (array.Length != 0)
+                    if (bytes.Length != 0)
                     {
-                        array5 = new int[array.Length / 4];
-                        System.Buffer.BlockCopy(array, 0, array5, 0, array.Length);
-                        DA.SetDataList(4, array5);
-                        if (array5.Max() >= num || array5.Min() < 0)
+                        coldArray = new int[bytes.Length / 4];
+                        System.Buffer.BlockCopy(bytes, 0, coldArray, 0, bytes.Length);
+                        DA.SetDataList(4, coldArray);
+                        if (coldArray.Max() >= vertexCount || coldArray.Min() < 0)
                         {
                             AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "The indices of cold vertices seem to be not quite correct.");
                             return;
                         }
-                        num3 = array5.Length;
+                        coldCount = coldArray.Length;
                     }
                 }
-                IEnumerable<int> enumerable = array4.Intersect(array5);
-                if (enumerable.Any())
+                IEnumerable<int> hotAndCold = hotArray.Intersect(coldArray);
+                if (hotAndCold.Any())
                 {
-                    AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "There are " + enumerable.Count() + " vertices which are both hot and cold!");
+                    AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "There are " + hotAndCold.Count() + " vertices which are both hot and cold!");
                 }
-                base.Message = "#V: " + num + ", #T: " + num5 + ", #hi: " + num2 + ", #ci: " + num3;
+                base.Message = "#V: " + vertexCount + ", #T: " + tetCount + ", #hi: " + hotCount + ", #ci: " + coldCount;
             }
             else
             {
-                if (input2 == null || input2.Vertices.Count == 0)
+                if (mesh == null || mesh.Vertices.Count == 0)
                 {
                     return;
                 }
-                DA.SetDataList(0, input2.Vertices);
-                num = input2.Vertices.Count;
-                IEnumerable<int> x5 = from f in input2.Faces
+                DA.SetDataList(0, mesh.Vertices);
+                vertexCount = mesh.Vertices.Count;
+                IEnumerable<int> tets = from f in mesh.Faces
                                       from i in new int[4] { f.A, f.B, f.C, f.D }
                                       select i;
-                DA.SetDataList(1, x5);
-                if (input2.FaceNormals.Count == input2.Faces.Count)
+                DA.SetDataList(1, tets);
+                if (mesh.FaceNormals.Count == mesh.Faces.Count)
                 {
-                    IEnumerable<int> x6 = from n in input2.FaceNormals
+                    IEnumerable<int> materials = from n in mesh.FaceNormals
                                           select VectorToInt.GetFirstIntFromVector(n);
-                    DA.SetDataList(2, x6);
+                    DA.SetDataList(2, materials);
                 }
-                if (input2.VertexColors.Count == input2.Vertices.Count)
+                if (mesh.VertexColors.Count == mesh.Vertices.Count)
                 {
-                    List<int> list2 = (from c in input2.VertexColors
+                    List<int> boundaryStates = (from c in mesh.VertexColors
                                        select VectorToInt.GetBSFromColor(c)).ToList();
-                    IEnumerable<int> x7 = from x in list2.Select((int value, int index) => new
+                    IEnumerable<int> hots = from x in boundaryStates.Select((int value, int index) => new
                     {
                         value = value,
                         index = index
                     })
                                           where x.value == 3 || x.value == 2
                                           select x.index;
-                    DA.SetDataList(3, x7);
-                    IEnumerable<int> x8 = from x in list2.Select((int value, int index) => new
+                    DA.SetDataList(3, hots);
+                    IEnumerable<int> colds = from x in boundaryStates.Select((int value, int index) => new
                     {
                         value = value,
                         index = index
                     })
                                           where x.value == 1 || x.value == 2
                                           select x.index;
-                    DA.SetDataList(4, x8);
-                    if (list2.Where((int x) => x == 2).Any())
+                    DA.SetDataList(4, colds);
+                    if (boundaryStates.Where((int x) => x == 2).Any())
                     {
-                        int num6 = list2.Where((int x) => x == 2).Count();
-                        AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "There are " + num6 + " vertices which are both hot and cold!");
+                        int bothCount = boundaryStates.Where((int x) => x == 2).Count();
+                        AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "There are " + bothCount + " vertices which are both hot and cold!");
                     }
-                    int num7 = input2.Faces.Count;
-                    int num8 = list2.Where((int x) => x == 3).Count();
-                    int num9 = list2.Where((int x) => x == 1).Count();
-                    base.Message = "#V: " + num + ", #T: " + num7 + ", #hi: " + num8 + ", #ci: " + num9;
+                    int tetCount = mesh.Faces.Count;
+                    int hotCount = boundaryStates.Where((int x) => x == 3).Count();
+                    int coldCount = boundaryStates.Where((int x) => x == 1).Count();
+                    base.Message = "#V: " + vertexCount + ", #T: " + tetCount + ", #hi: " + hotCount + ", #ci: " + coldCount;
                 }
             }
-            Atoms.atoms.Add(new Atom(num, GetType().Name));
+            Atoms.atoms.Add(new Atom(vertexCount, GetType().Name));
             SolverHandle solverHandle = new SolverHandle(new List<string>());
             if (!solverHandle.dllfound)
             {
