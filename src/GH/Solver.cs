@@ -61,17 +61,17 @@ namespace TRfemGH
             trefs = Enumerable.Repeat(0, tt.Count / 4).ToList();
          }
 
-         //get CDT ("Conductivities")
-         List<double> CDT = new List<double>();
-         DA.GetDataList(3, CDT);
-         if (CDT == null || CDT.Count == 0)
+         //get kappa ("Conductivities")
+         List<double> kappa = new List<double>();
+         DA.GetDataList(3, kappa);
+         if (kappa == null || kappa.Count == 0)
          {
             //assume the user wanted to use the same material everywhere.
             trefs = Enumerable.Repeat(0, tt.Count / 4).ToList();
             AddRuntimeMessage(GH_RuntimeMessageLevel.Remark, "Since you supplied no material conductivities, I' assuming all tets have the same material with conductivity 1.");
 
-            CDT = new List<double>();
-            CDT.Add(1.0);
+            kappa = new List<double>();
+            kappa.Add(1.0);
          }
 
          // Get hot vertices
@@ -82,9 +82,9 @@ namespace TRfemGH
          List<int> cls = new List<int>();
          DA.GetDataList(5, cls);
 
-         // Get "noStrictChecks"
-         bool noStrictChecks = false;
-         DA.GetData(6, ref noStrictChecks);
+         // Get "strict"
+         bool strict = false;
+         DA.GetData(6, ref strict);
          
          // Get "Boundary temperatures"
          Interval tempInterval = new Interval(-13.1, 20.0);
@@ -94,7 +94,7 @@ namespace TRfemGH
          if (!pts.Any()) { return; }
          if (!tt.Any()) { return; }
          if (!trefs.Any()) { return; }
-         if (!CDT.Any()) { return; }
+         if (!kappa.Any()) { return; }
          if (!hts.Any()) { return; }
          if (!cls.Any()) { return; }
 
@@ -121,22 +121,22 @@ namespace TRfemGH
             AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "The number of tetrefs must be exactly equal to the number of tet indices divided by four");
             return;
          }
-         if (!CDT.Any())
+         if (!kappa.Any())
          {
             AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Error: you did not supply any conductivity values. Just supply the value 1.0, and set all tetrefs to zero.");
             return;
          }
-         if (trefs.Min() < 0 || trefs.Max() >= CDT.Count)
+         if (trefs.Min() < 0 || trefs.Max() >= kappa.Count)
          {
             AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "The tetrefs must be indices into your supplied list of conductivities.");
             return;
          }
-         if (CDT.Min() < 0.001)
+         if (kappa.Min() < 0.001)
          {
             AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "There is an unrealistically low conductivity in the kappa input parameter. Typical value is 0.02 W/mK for insulation and 2 W/mK for concrete.");
             return;
          }
-         if (CDT.Max() > 1000)
+         if (kappa.Max() > 1000)
          {
             AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "There is an unrealistically high conductivity in the kappa input parameter. Typical value is 0.02 W/mK for insulation and 2 W/mK for concrete.");
             return;
@@ -184,26 +184,26 @@ namespace TRfemGH
          int n = pts.Count;
          int m = trefs.Count;
 
-         bool[] ovis = new bool[n];
+         bool[] usedVertices = new bool[n];
          for (int i = 0; i < n; i++)
          {
-            ovis[i] = false;
+            usedVertices[i] = false;
          }
          for (int i = 0; i < m; i++)
          {
-            ovis[tt[4 * i]] = true;
-            ovis[tt[4 * i + 1]] = true;
-            ovis[tt[4 * i + 2]] = true;
-            ovis[tt[4 * i + 3]] = true;
+            usedVertices[tt[4 * i]] = true;
+            usedVertices[tt[4 * i + 1]] = true;
+            usedVertices[tt[4 * i + 2]] = true;
+            usedVertices[tt[4 * i + 3]] = true;
          }
-         if (ovis.Any(b => !b))
+         if (usedVertices.Any(b => !b))
          {
-            this.AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "Out of all " + n.ToString() + " vertices, only " + ovis.Sum(b => (Convert.ToInt32(b))).ToString() + " are used. This is not yet provided for in this TRfem.");
+            this.AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "Out of all " + n.ToString() + " vertices, only " + usedVertices.Sum(b => (Convert.ToInt32(b))).ToString() + " are used. This is not yet provided for in this TRfem.");
             return;
          }
 
          //the actual work of TRfem happens in this function call
-         Tuple<int, int, string> res = b.allocMesh3(pts.SelectMany(pp => new double[] { pp.X, pp.Y, pp.Z }).ToArray(), tt.ToArray(), trefs.ToArray(), CDT.ToArray(), hts.ToArray(), cls.ToArray(), noStrictChecks? DocumentTolerance():1e-11);
+         Tuple<int, int, string> res = b.allocMesh3(pts.SelectMany(pp => new double[] { pp.X, pp.Y, pp.Z }).ToArray(), tt.ToArray(), trefs.ToArray(), kappa.ToArray(), hts.ToArray(), cls.ToArray(), strict? DocumentTolerance():1e-11);
 
          if (res.Item1 == -1 || stats2.Item1 != res.Item2)
          {
