@@ -172,8 +172,8 @@ namespace TRfemGH
             List<double> solution = new();
             DA.GetDataList(4, solution);
 
-            List<double>? f = new();
-            DA.GetDataList(5, f);
+            List<double>? isovalues = new();
+            DA.GetDataList(5, isovalues);
 
             if (!tetMeshVertices.Any())
             {
@@ -195,7 +195,7 @@ namespace TRfemGH
                 return;
             }
 
-            if (!f.Any())
+            if (!isovalues.Any())
             {
                 return;
             }
@@ -251,14 +251,14 @@ namespace TRfemGH
 
             var coldest = solution.Min();
             var hottest = solution.Max();
-            if (f.Max() <= coldest || f.Min() >= hottest)
+            if (isovalues.Max() <= coldest || isovalues.Min() >= hottest)
             {
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "The supplied isovalues are outside the supplied temperature range [" + coldest.ToString() + ", " + hottest.ToString() + "].");
                 return;
             }
 
             var resultBag = new System.Collections.Concurrent.ConcurrentBag<Tuple<Mesh, double, double>>();
-            f
+            isovalues
                 .AsParallel()
                 .Select(isovalue =>
                 {
@@ -307,17 +307,17 @@ namespace TRfemGH
                         var c = tetrahedra[4 * i + 2];
                         var d = tetrahedra[4 * i + 3];
 
-                        var abcd = Convert.ToInt32(solution[a] > isovalue)
+                        var verticesAbove = Convert.ToInt32(solution[a] > isovalue)
                             + Convert.ToInt32(solution[b] > isovalue)
                             + Convert.ToInt32(solution[c] > isovalue)
                             + Convert.ToInt32(solution[d] > isovalue);
 
-                        if (abcd == 4)
+                        if (verticesAbove == 4)
                         {
                             continue;
                         }
 
-                        if (abcd == 0)
+                        if (verticesAbove == 0)
                         {
                             continue;
                         }
@@ -421,11 +421,11 @@ namespace TRfemGH
                                 plane.Origin = origin;
 
                                 cooxy = triIndices.Select(v => { plane.RemapToPlaneSpace(res.Vertices[v], out Point3d midPointPlaneSpace); return new Tuple<double, double, double>(midPointPlaneSpace.X, midPointPlaneSpace.Y, Math.Atan2(midPointPlaneSpace.Y, midPointPlaneSpace.X)); }).ToList();
-                                var doarve = triIndices.Select((value, index) => new { value, index })
+                                var orderedByAngle = triIndices.Select((value, index) => new { value, index })
                                            .OrderBy(item => cooxy[item.index].Item3)
                                            .Select(item => item.value);
 
-                                triIndices = doarve.ToList();
+                                triIndices = orderedByAngle.ToList();
                                 cooxy = cooxy.OrderBy(c => c.Item3).ToList();
                                 var areaQuad = 0.0;
                                 for (int j = 0; j < 4; j++)
