@@ -53,13 +53,13 @@ namespace TRfemGH
         /// to store data in output parameters.</param>
         protected override void SolveInstance(IGH_DataAccess DA)
         {
-            var bytes = Properties.Resources.coords;
-            var floats = new float[bytes.Length / 4];
-            Buffer.BlockCopy(bytes, 0, floats, 0, bytes.Length);
+            var coordBytes = Properties.Resources.coords;
+            var floats = new float[coordBytes.Length / 4];
+            Buffer.BlockCopy(coordBytes, 0, floats, 0, coordBytes.Length);
 
-            var bytes2 = Properties.Resources.tets;
-            var indices = new int[bytes2.Length / 4];
-            Buffer.BlockCopy(bytes2, 0, indices, 0, bytes2.Length);
+            var tetBytes = Properties.Resources.tets;
+            var indices = new int[tetBytes.Length / 4];
+            Buffer.BlockCopy(tetBytes, 0, indices, 0, tetBytes.Length);
 
             var tetrefs = new int[indices.Length / 4];
 
@@ -68,8 +68,8 @@ namespace TRfemGH
             var minY = allyCoordinates.Min();
             var maxY = allyCoordinates.Max();
 
-            var coldVertices = new List<int>();
             var hotVertices = new List<int>();
+            var coldVertices = new List<int>();
 
             for (int i = 0; i < floats.Length / 3; i++)
             {
@@ -77,12 +77,12 @@ namespace TRfemGH
 
                 if (floats[3 * i + 1] < minY + (maxY - minY) / 1000)
                 {
-                    coldVertices.Add(i);
+                    hotVertices.Add(i);
                 }
 
                 if (floats[3 * i + 1] > maxY - (maxY - minY) / 1000)
                 {
-                    hotVertices.Add(i);
+                    coldVertices.Add(i);
                 }
             }
 
@@ -90,8 +90,8 @@ namespace TRfemGH
             DA.SetDataList(1, indices.Select(i => i - 1));
             DA.SetDataList(2, tetrefs);
             DA.SetDataList(3, new List<double>() { 1 });
-            DA.SetDataList(4, coldVertices);
-            DA.SetDataList(5, hotVertices);
+            DA.SetDataList(4, hotVertices);
+            DA.SetDataList(5, coldVertices);
 
             TRfemGH.Atoms.atoms.Add(new TRfemGH.Atom(0, this.GetType().Name));
 
