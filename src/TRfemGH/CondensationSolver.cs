@@ -181,8 +181,8 @@ namespace TRfemGH
             var P0 = 611.657;
 
             var ccs = sh.solutions.Select(cc => boundaryvaporconc.T0 + (boundaryvaporconc.T1 - boundaryvaporconc.T0) * (cc + 13.1) / (33.1)).ToList();
-            var pps = ccs.Zip(temps, (cc, uu) => cc * Rv * (uu + 273.15)).ToList(); // PV = mRT
-            var pps0 = temps.Select(uu => P0 * Math.Exp(Lv / Rv * (1.0 / T0-1.0/(uu+273.15)))).ToList(); // Clausius-Clapeyron 
+            var pps = ccs.Zip(temps, (cc, uu) => cc * Rv * (uu + T0)).ToList(); // PV = mRT
+            var pps0 = temps.Select(uu => P0 * Math.Exp(Lv / Rv * (1.0 / T0-1.0/(uu+T0)))).ToList(); // Clausius-Clapeyron 
 
             var condensing = pps.Zip(pps0, (pp, sat) => pp > sat).ToList();
 
@@ -200,8 +200,7 @@ namespace TRfemGH
         {
             get
             {
-                System.Drawing.Bitmap icon = new System.Drawing.Bitmap(TRfemGH.Properties.Resources.condensation, new System.Drawing.Size(24, 24));
-                return icon;
+                return new System.Drawing.Bitmap(TRfemGH.Properties.Resources.condensation, new System.Drawing.Size(24, 24));
             }
         }
 
