@@ -29,13 +29,7 @@ namespace TRfemGH
 
         public override bool Equals(object? obj)
         {
-            Edg other;
-
-            if (obj is Edg)
-            {
-                other = (Edg)obj;
-            }
-            else
+            if (!(obj is Edg other))
             {
                 return false;
             }
@@ -67,13 +61,7 @@ namespace TRfemGH
 
         public override bool Equals(object? obj)
         {
-            Tri other;
-
-            if (obj is Tri)
-            {
-                other = (Tri)obj;
-            }
-            else
+            if (!(obj is Tri other))
             {
                 return false;
             }
